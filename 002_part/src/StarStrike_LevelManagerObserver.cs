@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Receives LevelManagerEvent notifications; implementers must handle every event value they
+/// Receives StarStrike_GameState notifications; implementers must handle every event value they
 /// subscribe to.
 /// </summary>
 interface StarStrike_LevelManagerObserver {
-    void ProcessEvent(LevelManagerEvent levelManagerEvent);
+    void ProcessEvent(StarStrike_GameState levelManagerEvent);
 }

@@ -184,6 +184,9 @@ namespace Evsarix {
 			envars = JsonMapper.ToObject(res.text);
 			Debug.Log(JsonMapper.ToJson(envars));
 			LoadVariables();
+			if (envars.HasKey("evsarix") && envars["evsarix"].HasKey("url")) {
+				evsarixURL = envars["evsarix"]["url"].ToString();
+			}
 
 			// Must be created before the plugin loop below, because GetPluginConfig reads through
 			// dataProvider.
@@ -193,6 +196,7 @@ namespace Evsarix {
 			plugins.Add (new EvsarixPlugin.Admob());
 			plugins.Add (new EvsarixPlugin.Analytics());
 			plugins.Add (new EvsarixPlugin.Chartboost());
+			plugins.Add (new EvsarixPlugin.Content());
 			plugins.Add (new EvsarixPlugin.Envars());
 			plugins.Add (new EvsarixPlugin.Flurry());
 			plugins.Add (new EvsarixPlugin.Iad());
@@ -370,7 +374,10 @@ namespace Evsarix {
 				request["params"] = parameters;
 			}
 
-			string requestString = JsonMapper.ToJson ((object)request);
+			// A writer of our own lets the stored JsonData header write itself into the envelope.
+			JsonWriter writer = new JsonWriter ();
+			JsonMapper.ToJson ((object)request, writer);
+			string requestString = writer.ToString ();
 
 			Log ("POST data is: " + requestString);
 			// ASCII encoding means any non-ASCII characters in parameters are not sent intact.
@@ -621,7 +628,7 @@ namespace Evsarix {
 			}
 
 			public void PurchaseFailed(string itemName) {
-				info.submitMessage(new EvsarixMessage("PURCHASE:" + itemName, MessageTypes.EVSARIX_MESSAGE_PURCHASE, new JsonData(), "Purchase Succeeded", itemName, 0, itemName, PurchaseStatus.PURCHASE_FAILED));
+				info.submitMessage(new EvsarixMessage("PURCHASE:" + itemName, MessageTypes.EVSARIX_MESSAGE_PURCHASE, new JsonData(), "Purchase Failed", itemName, 0, itemName, PurchaseStatus.PURCHASE_FAILED));
 			}
 		}
 

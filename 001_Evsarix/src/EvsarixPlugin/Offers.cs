@@ -148,6 +148,7 @@ namespace EvsarixPlugin
 				++index;
 			}
 			
+			this.takeoverDelegate = del;
 			if( filter.Count == 1 )
 			{
 				Manager.Log( "Showing only available offer: " + zones[0]);
@@ -166,7 +167,6 @@ namespace EvsarixPlugin
 			
 			this.ShowOfferWall( title, desc, error, titles, zones, images, filter.Count );
 			
-			this.takeoverDelegate = del;
 			this.showing = true;
 		}
 		

@@ -516,7 +516,7 @@ namespace EvsarixPlugin
 			JsonData takeovers = (JsonData)config.Get("takeovers");
 			if( takeovers != null )
 			{
-				JsonData zones = takeovers["zones"];
+				JsonData zones = takeovers.HasKey("zones") ? takeovers["zones"] : null;
 				if( zones != null )
 				{
 					if( zones.HasKey(zone) )

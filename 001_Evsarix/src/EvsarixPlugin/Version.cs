@@ -86,7 +86,7 @@ namespace EvsarixPlugin
         Manager.Log ("Version check successful.");
         
         // No data or no "ver" field means no update is available.
-        string version = (data != null) ? (string)data["ver"] : null;
+        string version = (data != null && data.HasKey("ver")) ? (string)data["ver"] : null;
         
         if (version == null) {
           Manager.Log("No update available.");

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public static class Testbed
+{
+    public static void log(string message)
+    {
+      Debug.Log(message);
+    }
+}

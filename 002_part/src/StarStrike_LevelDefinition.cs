@@ -1,0 +1,2 @@
+public class StarStrike_LevelDefinition {
+}
