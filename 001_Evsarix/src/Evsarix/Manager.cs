@@ -184,6 +184,7 @@ namespace Evsarix {
 			envars = JsonMapper.ToObject(res.text);
 			Debug.Log(JsonMapper.ToJson(envars));
 			LoadVariables();
+			// The config's evsarix/url, when present, replaces the default server address.
 			if (envars.HasKey("evsarix") && envars["evsarix"].HasKey("url")) {
 				evsarixURL = envars["evsarix"]["url"].ToString();
 			}

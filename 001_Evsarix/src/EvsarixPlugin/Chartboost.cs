@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 
 using Evsarix;
-using UnityEngine;
-using LitJson;
 
 namespace EvsarixPlugin {
 public class Chartboost : Plugin, TakeoverPlugin
