@@ -27,6 +27,7 @@ public class AdsTests : Harness
         Start();
         Assert.Equal(new object[] { 0, "am" }, Calls(Admob + "loadAd").Single().Args);
         RunUntil(() => Has("Finished loading AdMob ad"));
+        Assert.Equal(Calls(Admob + "getStatus").Length, Calls("JNI.DeleteLocalRef").Count(c => (string)c.Args[0] == NI + "AdmobInterface"));
         FrameLoop.fixedDeltaTime = 1;
         Frames(206);
         Assert.Single(Calls(Admob + "closeAds"));
@@ -79,14 +80,14 @@ public class AdsTests : Harness
     [Fact] // Job 8
     public void LoadTakeoverPlaysTheMediatedTakeoverAndRelaysItsFinish()
     {
-        Plugins["adcolony"] = J("{'appId':'ac','zones':{'vz':'featured'}}");
+        Plugins["adcolony"] = J("{'appId':'ac','zones':{'vz':'featured','vb':'bonus'}}");
         Takeovers["featured"] = J("{'adcolony':1}");
         Answer(Adcolony + "isVideoReady", true);
         int opens = 0, closed = 0;
         Answer(Adcolony + "isVideoOpen", (Func<object>)(() => opens++ == 0));
         TakeoverImpl.onFeaturedAppClosed += () => closed++;
         Start();
-        Assert.Equal(new object[] { "ac", "1.0.0", "vz;featured" }, Calls(Adcolony + "initialize").Single().Args);
+        Assert.Equal(new object[] { "ac", "1.0.0", "vz;featured;vb;bonus" }, Calls(Adcolony + "initialize").Single().Args);
         Manager.LoadTakeover("featured", new TakeoverImpl());
         Assert.Equal("featured", Calls(Adcolony + "playVideo").Single().Args[0]);
         Assert.Equal(0, closed);

@@ -113,7 +113,7 @@ public abstract class Harness : IDisposable
     }
 
     // Writes the config resource and the server's data, starts the server, then the game's scene and its first frame.
-    protected void Start(string bundleId = Bundle)
+    protected void Start(string bundleId = Bundle, bool ios = false)
     {
         Data["envars"] ??= Config.DeepClone();
         string data = Path.Combine(Dir, "data.json");
@@ -127,8 +127,9 @@ public abstract class Harness : IDisposable
         Make("NativeAlertManager").AddComponent<NativeAlertManager>();
         EvsarixBehaviour sdk = Make("Evsarix").AddComponent<EvsarixBehaviour>();
         sdk.appVersion = "1.0.0";
-        sdk.androidSettings.bundleId = bundleId;
-        sdk.androidSettings.appKey = "test-key";
+        EvsarixBehaviour.PlatformSettings settings = ios ? sdk.iosSettings : sdk.androidSettings;
+        settings.bundleId = bundleId;
+        settings.appKey = "test-key";
         sdk.eventReceiver = Events.gameObject;
         FrameLoop.Frame();
     }

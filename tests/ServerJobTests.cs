@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text;
 using Evsarix;
 using UnityEngine;
 using Xunit;
@@ -24,6 +27,17 @@ public class ServerJobTests : Harness
         Assert.Equal("2.0.0", (string)post["api"]);
         Assert.Equal("levels", (string)post["params"]["id"]);
         Assert.Equal(Bundle, (string)post["header"]["app"]["packageName"]);
+        // A reply that is not JSON is an error too.
+        var bad = new HttpListener();
+        int port = EvsarixServer.Server.FreePort();
+        bad.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        bad.Start();
+        bad.BeginGetContext(a => { var c = bad.EndGetContext(a); c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<html>oops</html>")); c.Response.Close(); }, null);
+        typeof(Manager).GetField("evsarixURL", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, "http://127.0.0.1:" + port + "/api/");
+        Manager.Request("getContent", r);
+        RunUntil(() => r.Got.Count == 3);
+        Assert.Equal("error:", r.Got[2]);
+        bad.Close();
     }
 
     [Fact] // Mend: the stored header
@@ -43,14 +57,18 @@ public class ServerJobTests : Harness
     }
 
     [Fact]
-    public void HeaderSplitsTheOsAtTheLastSpaceAndNamesTheAgentPlatform()
+    public void HeaderSplitsTheOsAtItsVersionAndNamesTheAgentPlatform()
     {
+        string os = SystemInfo.operatingSystem;
+        SystemInfo.operatingSystem = "Android OS 4.4.2 / API-19 (KOT49H/1234)";
         Start();
         var header = Post("beginSession")["header"];
-        string os = SystemInfo.operatingSystem;
-        int space = os.LastIndexOf(' ');
-        Assert.Equal(os.Substring(0, space), (string)header["device"]["osName"]);
-        Assert.Equal(os.Substring(space + 1), (string)header["device"]["osVer"]);
+        Assert.Equal("Android OS", (string)header["device"]["osName"]);
+        Assert.Equal("4.4.2", (string)header["device"]["osVer"]);
+        SystemInfo.operatingSystem = "Linux";
+        var device = JSONHeader.BuildHeader().device;
+        Assert.Equal("Linux|", device.osName + "|" + device.osVer);
+        SystemInfo.operatingSystem = os;
         Assert.Equal("android", (string)header["agent"]["platform"]);
         Assert.Equal("1.0.0", (string)header["app"]["ver"]);
         var platforms = new Dictionary<RuntimePlatform, string> {

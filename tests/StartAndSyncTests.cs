@@ -36,6 +36,15 @@ public class StartAndSyncTests : Harness
         Assert.True(Has("ERROR: *** EVSARIX ERROR: EVSARIX: Unable to load envars json config file: missing.bundle"));
     }
 
+    [Fact] // Job 1
+    public void StartOnIPhoneInitializesWithTheIosSettings()
+    {
+        Application.platform = RuntimePlatform.IPhonePlayer;
+        Start(ios: true);
+        Assert.Equal(Bundle, Manager.GetBundleId());
+        RunUntil(() => Has("SERVER: beginSession {} -> 200"));
+    }
+
     [Fact] // Job 2
     public void SynchronizeHandsRepliesToCallbacksRunsPluginsAndPollsMessagesEveryPollRate()
     {

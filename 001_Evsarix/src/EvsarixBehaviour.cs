@@ -30,9 +30,11 @@ public class EvsarixBehaviour : MonoBehaviour
       // The receiver must outlive scene loads, because every SDK callback below broadcasts to it.
       DontDestroyOnLoad(eventReceiver);
       
-      data.bundleId = this.androidSettings.bundleId;
+      PlatformSettings settings = Application.platform == RuntimePlatform.IPhonePlayer ? this.iosSettings : this.androidSettings;
       
-      data.appKey = this.androidSettings.appKey;
+      data.bundleId = settings.bundleId;
+      
+      data.appKey = settings.appKey;
       
       data.appVersion = this.appVersion;
       

@@ -15,6 +15,7 @@ public sealed class NativeAlertBinding
     {
       AndroidJavaObject alertObj = new AndroidJavaObject("com.outblaze.util.UnityNativeAlert", title, message, negativeText, positiveText);
       alertObj.Call("show");
+      alertObj.Dispose();
     }
     
 }

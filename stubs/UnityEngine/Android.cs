@@ -143,6 +143,7 @@ namespace UnityEngine
         public static int CallStaticIntMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) => AndroidDevice.CallJni<int>(methodID, args);
         public static bool CallStaticBooleanMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) => AndroidDevice.CallJni<bool>(methodID, args);
         public static string CallStaticStringMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) => AndroidDevice.CallJni<string>(methodID, args);
+        public static void DeleteLocalRef(IntPtr obj) => AndroidDevice.Record<object>("JNI", "DeleteLocalRef", null, new[] { AndroidDevice.Show(obj) });
     }
 
     public class AndroidJavaObject : IDisposable

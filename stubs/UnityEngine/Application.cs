@@ -101,8 +101,8 @@ namespace UnityEngine
         private static string id;
         public static string deviceModel => Environment.MachineName;
 
-        // A name and a version parted by one last space.
-        public static string operatingSystem => Environment.OSVersion.Platform + " " + Environment.OSVersion.Version;
+        // This machine's name and version, parted by a space; a run or test may set the device's own string.
+        public static string operatingSystem { get; set; } = Environment.OSVersion.Platform + " " + Environment.OSVersion.Version;
 
         public static string deviceUniqueIdentifier
         {

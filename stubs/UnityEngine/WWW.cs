@@ -26,6 +26,9 @@ namespace UnityEngine
         public string text => body;
         public string error => failure;
 
+        // The reply is read whole by the time isDone is true, so there is nothing left to release.
+        public void Dispose() { }
+
         private async Task Post(byte[] postData, Hashtable headers)
         {
             try

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace Evsarix
@@ -73,10 +74,11 @@ namespace Evsarix
             device.screenSize = Screen.width + "x" + Screen.height;
             device.model = SystemInfo.deviceModel;
             string operatingSystem = SystemInfo.operatingSystem;
-            // Splits at the last space: "Android OS 4.4" gives osName "Android OS" and osVer
-            // "4.4".
-            int lastIndexOf = operatingSystem.LastIndexOf(" ");
-            string[] parts = new[] {operatingSystem.Substring(0, lastIndexOf), operatingSystem.Substring(lastIndexOf + 1, operatingSystem.Length - lastIndexOf - 1)};
+            // The version is the first word that starts with a digit, and the name is all before it:
+            // "Android OS 4.4.2 / API-19 (KOT49H)" gives osName "Android OS" and osVer "4.4.2". With no
+            // such word, osName is the whole string and osVer is empty.
+            Match version = Regex.Match(operatingSystem, @"^(.*?) *(?<!\S)(\d\S*)");
+            string[] parts = version.Success ? new[] {version.Groups[1].Value, version.Groups[2].Value} : new[] {operatingSystem, string.Empty};
             device.osName = parts[0];
             device.osVer = parts[1];
 

@@ -407,8 +407,9 @@ namespace Evsarix {
 
 		/// <summary>
 		/// Merges newly queued requests, then fires callbacks for finished ones. A reply that fails
-		/// to parse is logged and its callback is never called. Finished requests are removed
-		/// afterward, so a callback that issues a new Request only touches newWWWRequests.
+		/// to parse is logged and reported to its callback as an error. Finished requests are
+		/// removed and disposed afterward, so a callback that issues a new Request only touches
+		/// newWWWRequests.
 		/// </summary>
 		private void ProcessPendingWWWRequests() {
 			foreach (PendingWWWRequest newRequest in newWWWRequests) {
@@ -435,6 +436,7 @@ namespace Evsarix {
 						}
 						catch (Exception e) {
 							LogError (e.ToString ());
+							wwwRequest.cb.RequestError(wwwRequest.request);
 						}
 					} else if (wwwRequest.cb != null) {
 						wwwRequest.cb.RequestError(wwwRequest.request);
@@ -446,6 +448,7 @@ namespace Evsarix {
 
 			foreach (var request in completedPWR) {
 				pendingWWWRequests.Remove(request);
+				request.request.Dispose();
 			}
 		}
 

@@ -319,7 +319,9 @@ namespace Evsarix
             PrepareJNI(parameters, out argv, "I", out signature);
             System.IntPtr clazz = AndroidJNI.FindClass(classPath);
             System.IntPtr method = AndroidJNI.GetStaticMethodID(clazz, methodName, signature);
-            return AndroidJNI.CallStaticIntMethod(clazz, method, argv);
+            int result = AndroidJNI.CallStaticIntMethod(clazz, method, argv);
+            AndroidJNI.DeleteLocalRef(clazz);
+            return result;
         }
 
         public static bool JNICallBool(string classPath, string methodName, params object[] parameters)

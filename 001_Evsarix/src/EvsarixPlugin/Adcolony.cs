@@ -89,6 +89,7 @@ namespace EvsarixPlugin
                 jvalue[] args = new jvalue[1];
                 args[0].l = arg.GetRawObject();
 				bool result = AndroidJNI.CallStaticBooleanMethod(clazz, method, args);
+				arg.Dispose();
 				return result;
 			}
 			
@@ -105,6 +106,7 @@ namespace EvsarixPlugin
                 jvalue[] args = new jvalue[1];
                 args[0].l = arg.GetRawObject();
 				AndroidJNI.CallStaticBooleanMethod(clazz, method, args);
+				arg.Dispose();
 			}
 		}
 		
@@ -116,12 +118,13 @@ namespace EvsarixPlugin
         {
             config = data;
 
-			// Zones are sent as key;value pairs appended with no separator between entries, e.g.
-			// {a:1,b:2} gives "a;1b;2".
+			// Zones are sent as key;value pairs, also parted by ";", e.g. {a:1,b:2} gives "a;1;b;2".
 			JsonData zones = (JsonData)data.Get("zones");
 			StringBuilder sb = new StringBuilder();
 			foreach (DictionaryEntry zone in (IDictionary)zones)
 			{
+				if (sb.Length > 0)
+					sb.Append(";");
 				sb.Append(zone.Key);
 				sb.Append(";");
 				sb.Append(zone.Value);

@@ -43,6 +43,7 @@ namespace EvsarixPlugin
                 System.IntPtr clazz = AndroidJNI.FindClass(AdMobClassPath);
                 System.IntPtr method = AndroidJNI.GetStaticMethodID(clazz, "getStatus", "()I");
                 int result = AndroidJNI.CallStaticIntMethod(clazz, method, new jvalue[]{});
+                AndroidJNI.DeleteLocalRef(clazz);
                 return result;
             }
 			

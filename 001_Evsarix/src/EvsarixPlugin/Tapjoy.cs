@@ -415,6 +415,9 @@ namespace EvsarixPlugin
 				list[0].l = param1.GetRawObject();
 				list[1].l = param2.GetRawObject();
 				UnityEngine.AndroidJNI.CallStaticVoidMethod(classPtr, methodPtr, list);
+				param1.Dispose();
+				param2.Dispose();
+				UnityEngine.AndroidJNI.DeleteLocalRef(classPtr);
 			}
 			#endif
 			#if UNITY_IPHONE
@@ -468,6 +471,7 @@ namespace EvsarixPlugin
 				IntPtr classPtr = UnityEngine.AndroidJNI.FindClass( Tapjoy.TapjoyClassPath);
 				IntPtr methodPtr = UnityEngine.AndroidJNI.GetStaticMethodID(classPtr, "getAdStatus", "()I");
 				status = UnityEngine.AndroidJNI.CallStaticIntMethod(classPtr, methodPtr, new UnityEngine.jvalue[]{});
+				UnityEngine.AndroidJNI.DeleteLocalRef(classPtr);
 			}
 			#endif
 			#if UNITY_IPHONE
@@ -536,6 +540,8 @@ namespace EvsarixPlugin
 				list[0].l = param1.GetRawObject();
 				this.loadingApp = true;
 				UnityEngine.AndroidJNI.CallStaticVoidMethod(classPtr, methodPtr, list);
+				param1.Dispose();
+				UnityEngine.AndroidJNI.DeleteLocalRef(classPtr);
 			}
 			#endif
 			#if UNITY_IPHONE
@@ -566,8 +572,9 @@ namespace EvsarixPlugin
 			#if UNITY_IPHONE
 			if( Application.platform == RuntimePlatform.IPhonePlayer)
 			{
-				//We dont' wait anymore...
 				TapjoyConnectPlugin.GetTapPoints();
+				
+				request.Pending( this );
 			}
 			#endif
 			this.pointsRequest = request;
@@ -612,6 +619,12 @@ namespace EvsarixPlugin
 				status = UnityEngine.AndroidJNI.CallStaticIntMethod(classPtr, methodPtr, new UnityEngine.jvalue[]{});
 			}
 			#endif
+			#if UNITY_IPHONE
+			if( Application.platform == RuntimePlatform.IPhonePlayer )
+			{
+				status = TapjoyConnectPlugin.GetTapPointsStatus();
+			}
+			#endif
 			if( status == PointsStatus.READY )
 			{
 				int points = 0;
@@ -621,6 +634,12 @@ namespace EvsarixPlugin
 					IntPtr methodPtr = UnityEngine.AndroidJNI.GetStaticMethodID(classPtr, "queryPoints", "()I");
 					points = UnityEngine.AndroidJNI.CallStaticIntMethod(classPtr, methodPtr, new UnityEngine.jvalue[]{});
 				}
+				#if UNITY_IPHONE
+				else if( Application.platform == RuntimePlatform.IPhonePlayer )
+				{
+					points = TapjoyConnectPlugin.QueryTapPoints();
+				}
+				#endif
 				Manager.Log("TapJoy points request completed: " + points );
 				if( points == 0 )
 				{
@@ -678,8 +697,8 @@ namespace EvsarixPlugin
 			#if UNITY_IPHONE
 			if( Application.platform == RuntimePlatform.IPhonePlayer)
 			{
-				//Droped featured app status... always ok.. but still "loading"...
-				status = TakeoverStatus.OK;
+				//Featured app status was dropped: ok while loading; it shows at once, so finished after that.
+				status = this.loadingApp ? TakeoverStatus.OK : TakeoverStatus.FINISHED;
 			}
 			#endif
 			if( this.loadingApp && status == TakeoverStatus.OK )
