@@ -129,8 +129,8 @@ public class EvsarixBehaviour : MonoBehaviour
     /// <summary>
     /// Pausing ends the SDK session, and resuming starts a new one.
     /// </summary>
-    void OnApplicationPause(bool which) {
-      if (which)
+    void OnApplicationPause(bool pauseStatus) {
+      if (pauseStatus)
         Manager.EndSession();
       else
         Manager.BeginSession();

@@ -581,9 +581,9 @@ namespace Evsarix {
 
 			Log("Beginning session...");
 			foreach (var plugin in singleton.plugins) {
-				var analyticsPlugin = plugin as SessionPlugin;
-				if (analyticsPlugin != null) {
-					analyticsPlugin.BeginSession();
+				var sessionPlugin = plugin as SessionPlugin;
+				if (sessionPlugin != null) {
+					sessionPlugin.BeginSession();
 				}
 			}
 
@@ -596,18 +596,18 @@ namespace Evsarix {
 
 			Log("Ending session...");
 			foreach (var plugin in singleton.plugins) {
-				var analyticsPlugin = plugin as SessionPlugin;
-				if (analyticsPlugin != null) {
-					analyticsPlugin.EndSession();
+				var sessionPlugin = plugin as SessionPlugin;
+				if (sessionPlugin != null) {
+					sessionPlugin.EndSession();
 				}
 			}
 		}
 
 		public static bool IsPurchasingEnabled() {
 			foreach (var plugin in singleton.plugins) {
-				var analyticsPlugin = plugin as PurchasePlugin;
-				if (analyticsPlugin != null) {
-					if (analyticsPlugin.IsPurchasingEnabled()) {
+				var purchasePlugin = plugin as PurchasePlugin;
+				if (purchasePlugin != null) {
+					if (purchasePlugin.IsPurchasingEnabled()) {
 						return true;
 					}
 				}
@@ -643,9 +643,9 @@ namespace Evsarix {
 			PurchaseDelegate dlg = new SafePurchaseDelegate (initializeInfo);
 			bool hadPurchasePlugin = false;
 			foreach (var plugin in singleton.plugins) {
-				var analyticsPlugin = plugin as PurchasePlugin;
-				if (analyticsPlugin != null) {
-					analyticsPlugin.PurchaseItem(itemName, dlg);
+				var purchasePlugin = plugin as PurchasePlugin;
+				if (purchasePlugin != null) {
+					purchasePlugin.PurchaseItem(itemName, dlg);
 					hadPurchasePlugin = true;
 				}
 			}
@@ -659,9 +659,9 @@ namespace Evsarix {
 			PurchaseDelegate dlg = new SafePurchaseDelegate (initializeInfo);
 			bool hadPurchasePlugin = false;
 			foreach (var plugin in singleton.plugins) {
-				var analyticsPlugin = plugin as PurchasePlugin;
-				if (analyticsPlugin != null) {
-					analyticsPlugin.RestorePurchases(dlg);
+				var purchasePlugin = plugin as PurchasePlugin;
+				if (purchasePlugin != null) {
+					purchasePlugin.RestorePurchases(dlg);
 					hadPurchasePlugin = true;
 				}
 			}
@@ -725,8 +725,8 @@ namespace Evsarix {
 				throw new Exception ("Unable to find Takeover plugin: " + targetPlugin);
 			}
 
-			TakeoverPlugin ofp = plugin as TakeoverPlugin;
-			if (ofp == null) {
+			TakeoverPlugin takeoverPlugin = plugin as TakeoverPlugin;
+			if (takeoverPlugin == null) {
 				throw new Exception ("Plugin does not implement Takeover interface: " + targetPlugin);
 			}
 
@@ -734,12 +734,12 @@ namespace Evsarix {
 			// next plugin instead of being wrapped again.
 			var pendingTReq = callback as PendingTakeoverRequest;
 			if (pendingTReq == null) {
-				callback = new PendingTakeoverRequest (ofp, callback, zone, mediationExclusions);
+				callback = new PendingTakeoverRequest (takeoverPlugin, callback, zone, mediationExclusions);
 			} else {
-				pendingTReq.NextAttempt(ofp);
+				pendingTReq.NextAttempt(takeoverPlugin);
 			}
 
-			ofp.LoadTakeover (zone, callback);
+			takeoverPlugin.LoadTakeover (zone, callback);
 		}
 
 		/// <summary>
@@ -800,9 +800,9 @@ namespace Evsarix {
 		// Close Banner Ads
 		public static void CloseBannerAds() {
 			foreach (var plugin in singleton.plugins) {
-				var burPlg = plugin as BannerAdsPlugin;
-				if (burPlg != null) {
-					burPlg.CloseAds ();
+				var bannerAdsPlugin = plugin as BannerAdsPlugin;
+				if (bannerAdsPlugin != null) {
+					bannerAdsPlugin.CloseAds ();
 				}
 			}
 		}
@@ -811,18 +811,18 @@ namespace Evsarix {
 		// Offer walls
 		public static void ShowOfferWall(TakeoverDelegate del) {
 			foreach (var plugin in singleton.plugins) {
-				var missPlg = plugin as OfferWallPlugin;
-				if (missPlg != null) {
-					missPlg.ShowOfferWall (del);
+				var offerWallPlugin = plugin as OfferWallPlugin;
+				if (offerWallPlugin != null) {
+					offerWallPlugin.ShowOfferWall (del);
 				}
 			}
 		}
 
 		public static bool IsMoreAppsEnabled() {
 			foreach (var plugin in singleton.plugins) {
-				var missPlg = plugin as MoreAppsPlugin;
-				if (missPlg != null) {
-					if (missPlg.IsEnabled()) {
+				var moreAppsPlugin = plugin as MoreAppsPlugin;
+				if (moreAppsPlugin != null) {
+					if (moreAppsPlugin.IsEnabled()) {
 						return true;
 					}
 				}
@@ -832,22 +832,22 @@ namespace Evsarix {
 
 		public static void ShowMoreApps(TakeoverDelegate del) {
 			foreach (var plugin in singleton.plugins) {
-				var missPlg = plugin as MoreAppsPlugin;
-				if (missPlg != null) {
-					missPlg.ShowMoreApps (del);
+				var moreAppsPlugin = plugin as MoreAppsPlugin;
+				if (moreAppsPlugin != null) {
+					moreAppsPlugin.ShowMoreApps (del);
 				}
 			}
 		}
-		public static void SetAdsEnabled(bool which) {
-			singleton.adsEnabled = which;
+		public static void SetAdsEnabled(bool enabled) {
+			singleton.adsEnabled = enabled;
 		}
 
 		public static int GetOfferCount() {
 			int rtn = 0;
 			foreach (var plugin in singleton.plugins) {
-				var Plugin = plugin as OfferWallPlugin;
-				if (Plugin != null) {
-					rtn += Plugin.GetOfferCount();
+				var offerWallPlugin = plugin as OfferWallPlugin;
+				if (offerWallPlugin != null) {
+					rtn += offerWallPlugin.GetOfferCount();
 				}
 			}
 

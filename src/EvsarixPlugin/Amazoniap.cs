@@ -141,7 +141,7 @@ namespace EvsarixPlugin
 		#endregion
 
 		#region Synchronize Plugin
-		public void Synchronize(float delay)
+		public void Synchronize(float delta)
 		{
 			if (pendingPurchase != null)
 			{

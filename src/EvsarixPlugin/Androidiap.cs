@@ -85,7 +85,7 @@ namespace EvsarixPlugin
 		/// <summary>
 		/// Any status besides done or error keeps the purchase pending for the next poll.
 		/// </summary>
-		public void Synchronize(float delay)
+		public void Synchronize(float delta)
 		{
 			if (pendingPurchase != null)
 			{

@@ -46,7 +46,7 @@ public class Itunesiap : Evsarix.Plugin, Evsarix.PurchasePlugin, Evsarix.Session
   public void EndSession() {
   }
   
-  public void Synchronize(float delay) {
+  public void Synchronize(float delta) {
   }
 }
 }

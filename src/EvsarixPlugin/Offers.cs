@@ -172,10 +172,10 @@ namespace EvsarixPlugin
 		
 		private void ShowOffers( string zone )
 		{
-			List<string> adaptersLoad = new List<string>();
-			adaptersLoad.Add("none");
+			List<string> exclusions = new List<string>();
+			exclusions.Add("none");
 			
-			Manager.LoadTakeover( zone, this.takeoverDelegate, adaptersLoad, true );
+			Manager.LoadTakeover( zone, this.takeoverDelegate, exclusions, true );
 			this.takeoverDelegate = null;
 			this.showing = false;
 		}

@@ -79,7 +79,7 @@ namespace EvsarixPlugin
 			//Not supported
 		}
 		
-		public void Synchronize( float delay )
+		public void Synchronize( float delta )
 		{
 			if( this.pendingPurchase != null )
 			{

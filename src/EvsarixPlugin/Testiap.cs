@@ -79,7 +79,7 @@ namespace EvsarixPlugin
 			}
 		}
 		
-		public void Synchronize( float delay )
+		public void Synchronize( float delta )
 		{
 			// Completes at most one purchase per sync cycle, so the result always arrives on a
 			// later frame than the request.

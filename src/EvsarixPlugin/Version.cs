@@ -63,8 +63,8 @@ namespace EvsarixPlugin
           if (Application.platform == RuntimePlatform.IPhonePlayer) {
             // The Apple ID comes from the response header, not from the plugin config.
             JsonData app = header["app"];
-            string apuId = app["appleId"].ToString();
-            NativeInterface.DisplayURL("itms-apps://ax.itunes.apple.com/WebObjects/MZStore.woa/wa/viewSoftware?id=" + apuId);
+            string appleId = app["appleId"].ToString();
+            NativeInterface.DisplayURL("itms-apps://ax.itunes.apple.com/WebObjects/MZStore.woa/wa/viewSoftware?id=" + appleId);
           }
         }
       }
