@@ -377,7 +377,7 @@ namespace Evsarix {
 
 			// A writer of our own lets the stored JsonData header write itself into the envelope.
 			JsonWriter writer = new JsonWriter ();
-			JsonMapper.ToJson ((object)request, writer);
+			JsonMapper.ToJson (request, writer);
 			string requestString = writer.ToString ();
 
 			Log ("POST data is: " + requestString);
@@ -657,12 +657,10 @@ namespace Evsarix {
 
 		public static void RestorePurchases() {
 			PurchaseDelegate dlg = new SafePurchaseDelegate (initializeInfo);
-			bool hadPurchasePlugin = false;
 			foreach (var plugin in singleton.plugins) {
 				var purchasePlugin = plugin as PurchasePlugin;
 				if (purchasePlugin != null) {
 					purchasePlugin.RestorePurchases(dlg);
-					hadPurchasePlugin = true;
 				}
 			}
 		}

@@ -28,7 +28,7 @@ namespace Evsarix {
 		/// </summary>
 		public void Pending(MessagePlugin plugin) {
 			if (pendingPlugins.IndexOf (plugin) < 0) {
-				(pendingPlugins).Add (plugin);
+				pendingPlugins.Add (plugin);
 			}
 		}
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 using Evsarix;
@@ -17,7 +16,6 @@ public class Itunesiap : Evsarix.Plugin, Evsarix.PurchasePlugin, Evsarix.Session
 
   public void Initialize(VariableProvider data) {
     this.config = data;
-    List<string> values = new List<string>();
   }
   
   public void Reconfigure(VariableProvider data) {

@@ -610,7 +610,7 @@ namespace EvsarixPlugin
 		
 		private void LoadPoints( float delta )
 		{
-			int status = 1;
+			int status = PointsStatus.LOADING;
 			#if UNITY_ANDROID
 			if( Application.platform == RuntimePlatform.Android )
 			{
